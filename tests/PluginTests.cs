@@ -116,5 +116,34 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Tests
         {
             Assert.Throws<InvalidOperationException>(() => OutlookCalendarImporter.GetAllCalendarFolders());
         }
+
+        [Fact]
+        public void Wizard_SavesTheCheckedCalendarsAndTheCategoriesChoice()
+        {
+            var model = new AddOutlookCalendarSourceTimelineViewModel(new[]
+            {
+                new OutlookCalendarFolder { Name = "Mailbox | Calendar", Id = "A1" },
+                new OutlookCalendarFolder { Name = "Mailbox | Calendar | Team", Id = "B2" }
+            });
+            model.Items[1].IsChecked = true;
+            model.UseCategories = true;
+            var timeline = NewCalendarTimeline();
+            model.Save(timeline);
+
+            var calendar = Assert.Single(timeline.OutlookCalendars);
+            Assert.Equal(("Mailbox | Calendar | Team", "B2"), (calendar.Name, calendar.OutlookCalendarId));
+            Assert.True(timeline.UseCategories);
+        }
+
+        [Fact]
+        public void Wizard_ItemRaisesPropertyChangedOnlyForAChange()
+        {
+            var item = new OutlookCalendarModelItem();
+            var changes = new List<string>();
+            item.PropertyChanged += (s, e) => changes.Add(e.PropertyName);
+            item.IsChecked = true;
+            item.IsChecked = true;
+            Assert.Equal(new[] { "IsChecked" }, changes);
+        }
     }
 }
