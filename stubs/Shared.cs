@@ -5,7 +5,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.Helpers;
 
 namespace Finkit.ManicTime.Shared.AppSettings
 {
