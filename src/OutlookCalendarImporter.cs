@@ -63,7 +63,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 dynamic ns = InvokeMember(app, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
                 dynamic categories = null;
                 Group defaultGroup;
-                // A COMException while reading categories leaves an empty category list, so
+                // A COMException while reading categories, also one that the reflection helper
+                // wraps in TargetInvocationException, leaves an empty category list, so
                 // useCategories then sends every activity to the calendar's default group.
                 try
                 {
@@ -80,6 +81,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookCategories);
                 }
                 catch (COMException) { }
+                catch (TargetInvocationException ex) when (ex.InnerException is COMException) { }
                 // Overlap filter: an item is kept when it starts before the range end and ends
                 // after the range start; dates use the current culture's short "g" format, which
                 // the restriction parser reads.
@@ -191,6 +193,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(thisAppt);
                         thisAppt = InvokeMember(categories, "GetNext", BindingFlags.InvokeMethod);
                     }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(categories);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(calItems);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(calFolder);
                 }

@@ -32,6 +32,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         }
     }
 
+    [System.Serializable()]
     public class OutlookCalendar
     {
         public string Name { get; set; }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 using Finkit.ManicTime.Client.Views.DayView;
@@ -54,6 +56,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Tests
             Assert.Equal("Work", Assert.Single(timeline.OutlookCalendars).Name);
             Assert.False(timeline.UseCategories);
             Assert.Equal(false, timeline.Properties["UseCategories"]);
+
+            // Saving the calendars through the serializable settings class and reading them back.
+            var stream = new MemoryStream();
+#pragma warning disable SYSLIB0011
+            var formatter = new BinaryFormatter();
+            formatter.Serialize(stream, new OutlookCalendarTextData { OutlookCalendars = timeline.OutlookCalendars, UseCategories = timeline.UseCategories });
+            stream.Position = 0;
+            Assert.Equal("Work", Assert.Single(((OutlookCalendarTextData)formatter.Deserialize(stream)).OutlookCalendars).Name);
+#pragma warning restore SYSLIB0011
         }
 
         [Fact]
