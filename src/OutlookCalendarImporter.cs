@@ -61,7 +61,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 List<Activity> activities = new List<Activity>();
                 OutlookGroups outlookGroups = new OutlookGroups();
                 dynamic ns = InvokeMember(app, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
-                dynamic categories = null;
+                dynamic restrictedItems = null;
                 Group defaultGroup;
                 // A COMException while reading categories, also one that the reflection helper
                 // wraps in TargetInvocationException, leaves an empty category list, so
@@ -115,23 +115,23 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // recurring instances are expanded within the restricted set.
                     InvokeMember(calItems, "Sort", BindingFlags.InvokeMethod, "[Start]", false);
                     InvokeMember(calItems, "IncludeRecurrences", BindingFlags.SetProperty, true);
-                    categories = InvokeMember(calItems, "Restrict", BindingFlags.InvokeMethod, filter);
+                    restrictedItems = InvokeMember(calItems, "Restrict", BindingFlags.InvokeMethod, filter);
 
-                    dynamic thisAppt = InvokeMember(categories, "GetFirst", BindingFlags.InvokeMethod);
+                    dynamic thisAppt = InvokeMember(restrictedItems, "GetFirst", BindingFlags.InvokeMethod);
                     // Subject groups are keyed case-insensitively and reset for each calendar, so
                     // "Standup" and "standup" share a group only inside one calendar.
-                    Dictionary<string, Group> dict = new Dictionary<string, Group>();
+                    Dictionary<string, Group> subjectGroups = new Dictionary<string, Group>();
                     while (thisAppt != null)
                     {
-                        DateTime ss = (DateTime)InvokeMember(thisAppt, "Start", BindingFlags.GetProperty);
-                        DateTime ee = (DateTime)InvokeMember(thisAppt, "End", BindingFlags.GetProperty);
+                        DateTime apptStart = (DateTime)InvokeMember(thisAppt, "Start", BindingFlags.GetProperty);
+                        DateTime apptEnd = (DateTime)InvokeMember(thisAppt, "End", BindingFlags.GetProperty);
                         var apptAllDayEvent = (bool)InvokeMember(thisAppt, "AllDayEvent", BindingFlags.GetProperty);
 
                         // Re-checks overlap in memory and drops zero-length items; an all-day item
                         // is kept only if its unshifted start is not after the shifted start of
                         // the range's first day.
-                        if (!apptAllDayEvent && ss <= to && ee >= from && ss < ee
-                            || apptAllDayEvent && DateTimeHelper.FromUnshiftedDateTime(ss) <= DayStartShiftAppSettingsExtensions.AsStartDate(from, dayStartShift))
+                        if (!apptAllDayEvent && apptStart <= to && apptEnd >= from && apptStart < apptEnd
+                            || apptAllDayEvent && DateTimeHelper.FromUnshiftedDateTime(apptStart) <= DayStartShiftAppSettingsExtensions.AsStartDate(from, dayStartShift))
                         {
                             string apptSubject = InvokeMember(thisAppt, "Subject", BindingFlags.GetProperty).ToString();
                             string apptLocation = InvokeMember(thisAppt, "Location", BindingFlags.GetProperty).ToString();
@@ -143,35 +143,34 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             // The organizer is appended in parentheses only when present, e.g.
                             // "Sync (Ann)".
                             activity.DisplayName = apptSubject + (string.IsNullOrEmpty(apptOrganizer) ? "" : $" ({apptOrganizer})");
-                            string categorie = InvokeMember(thisAppt, "Categories", BindingFlags.GetProperty).ToString();
+                            string apptCategories = InvokeMember(thisAppt, "Categories", BindingFlags.GetProperty).ToString();
                             if (useCategories)
                             {
-                                activity.Group = outlookGroups.GetGroup(categorie);
+                                activity.Group = outlookGroups.GetGroup(apptCategories);
                             }
                             else
                             {
-                                if (!dict.ContainsKey(apptSubject.ToLower()))
+                                if (!subjectGroups.ContainsKey(apptSubject.ToLower()))
                                 {
                                     Group group = getNewGroup();
                                     group.DisplayName = apptSubject;
                                     group.DisplayKey = group.DisplayName;
                                     group.Color = RandomColorGenerator.GetRandomColor(apptSubject);
                                     ((TimelineEntity)group).SourceId = apptSubject;
-                                    dict.Add(apptSubject.ToLower(), group);
+                                    subjectGroups.Add(apptSubject.ToLower(), group);
                                 }
-                                activity.Group = dict[apptSubject.ToLower()];
+                                activity.Group = subjectGroups[apptSubject.ToLower()];
                             }
                             // With a location "Room 1" and body "Notes" this yields "Description:
                             // Room 1" followed by a newline and "Notes"; with no location, the
                             // body alone is used.
-                            string tmp = string.IsNullOrEmpty(apptLocation) && string.IsNullOrEmpty(apptDescription) ? ""
+                            string details = string.IsNullOrEmpty(apptLocation) && string.IsNullOrEmpty(apptDescription) ? ""
                                 : string.IsNullOrEmpty(apptLocation) ? apptDescription
                                 : string.IsNullOrEmpty(apptDescription) ? $"Description: {apptLocation}"
                                 : $"Description: {apptLocation}{Environment.NewLine}{apptDescription}";
-                            // This value is overwritten below by the formatted tooltip; only tmp
-                            // is carried forward into details.
-                            activity.TooltipDescription = tmp;
-                            string details = tmp;
+                            // This value is overwritten below by the formatted tooltip; both
+                            // formatted descriptions are built from the same details text.
+                            activity.TooltipDescription = details;
                             activity.DetailsDescription = ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(activity.DisplayName, details);
                             activity.TooltipDescription = ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(activity.DisplayName, details);
 
@@ -183,17 +182,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             {
                                 // Clip to the requested range: an item from 08:00 to 11:00 with a
                                 // range of 09:00 to 17:00 becomes 09:00 to 11:00.
-                                activity.StartTime = from > ss ? from : ss;
-                                activity.EndTime = to < ee ? to : ee;
+                                activity.StartTime = from > apptStart ? from : apptStart;
+                                activity.EndTime = to < apptEnd ? to : apptEnd;
                             }
                             activities.Add(activity);
                         }
                         // Each item is released before fetching the next so that large calendars
                         // do not pile up COM references.
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(thisAppt);
-                        thisAppt = InvokeMember(categories, "GetNext", BindingFlags.InvokeMethod);
+                        thisAppt = InvokeMember(restrictedItems, "GetNext", BindingFlags.InvokeMethod);
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(categories);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(restrictedItems);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(calItems);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(calFolder);
                 }
@@ -242,37 +241,37 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// Walks the folder tree depth-first and records mail-client folders whose default item
         /// type is 1 under a "Parent | Child" path name.
         /// </summary>
-        private static void AddFolders(List<OutlookCalendarFolder> list, string location, dynamic folders, int lvl)
+        private static void AddFolders(List<OutlookCalendarFolder> list, string location, dynamic folders, int level)
         {
             var subFolder = InvokeMember(folders, "GetFirst", BindingFlags.InvokeMethod, null);
 
             while (subFolder != null)
             {
-                dynamic temp = null;
+                dynamic childFolders = null;
                 try
                 {
-                    var DefaultItemType = InvokeMember(subFolder, "DefaultItemType", BindingFlags.GetProperty, null);
-                    var fName = InvokeMember(subFolder, "Name", BindingFlags.GetProperty, null);
+                    var defaultItemType = InvokeMember(subFolder, "DefaultItemType", BindingFlags.GetProperty, null);
+                    var folderName = InvokeMember(subFolder, "Name", BindingFlags.GetProperty, null);
                     // Calendar folders are listed, and their subfolders are always searched as
                     // well.
-                    if ((int)DefaultItemType == 1)
+                    if ((int)defaultItemType == 1)
                     {
                         var entryId = InvokeMember(subFolder, "EntryID", BindingFlags.GetProperty, null);
                         list.Add(new OutlookCalendarFolder
                         {
-                            Name = string.IsNullOrEmpty(location) ? fName.ToString() : (location + " | " + fName?.ToString()),
+                            Name = string.IsNullOrEmpty(location) ? folderName.ToString() : (location + " | " + folderName?.ToString()),
                             Id = entryId.ToString()
                         });
                     }
-                    temp = InvokeMember(subFolder, "Folders", BindingFlags.GetProperty);
+                    childFolders = InvokeMember(subFolder, "Folders", BindingFlags.GetProperty);
                     // Non-calendar folders are descended only at levels 0 and 1, so a calendar
                     // that sits deeper below a non-calendar folder is never listed.
-                    if ((int)DefaultItemType == 1 || lvl <= 1)
+                    if ((int)defaultItemType == 1 || level <= 1)
                     {
-                        AddFolders(list, string.IsNullOrEmpty(location) ? fName.ToString() : (location + " | " + fName?.ToString()), temp, lvl + 1);
+                        AddFolders(list, string.IsNullOrEmpty(location) ? folderName.ToString() : (location + " | " + folderName?.ToString()), childFolders, level + 1);
                     }
 
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(temp);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(childFolders);
                 }
                 catch (Exception ex)
                 {
