@@ -78,7 +78,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         ((TimelineEntity)categoryGroup).SourceId = categoryGroup.DisplayName;
                         outlookGroups.Add(categoryGroup);
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookCategories);
+                    Marshal.ReleaseComObject(outlookCategories);
                 }
                 catch (COMException) { }
                 catch (TargetInvocationException ex) when (ex.InnerException is COMException) { }
@@ -189,21 +189,21 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         }
                         // Each item is released before fetching the next so that large calendars
                         // do not pile up COM references.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(thisAppt);
+                        Marshal.ReleaseComObject(thisAppt);
                         thisAppt = InvokeMember(restrictedItems, "GetNext", BindingFlags.InvokeMethod);
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(restrictedItems);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(calItems);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(calFolder);
+                    Marshal.ReleaseComObject(restrictedItems);
+                    Marshal.ReleaseComObject(calItems);
+                    Marshal.ReleaseComObject(calFolder);
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(ns);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+                Marshal.ReleaseComObject(ns);
+                Marshal.ReleaseComObject(session);
                 return activities.ToArray();
             }
             finally
             {
                 if (app != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(app);
+                    Marshal.ReleaseComObject(app);
             }
         }
         /// <summary>
@@ -271,7 +271,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         AddFolders(list, string.IsNullOrEmpty(location) ? folderName.ToString() : (location + " | " + folderName?.ToString()), childFolders, level + 1);
                     }
 
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(childFolders);
+                    Marshal.ReleaseComObject(childFolders);
                 }
                 catch (Exception ex)
                 {
@@ -279,7 +279,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(subFolder);
+                    Marshal.ReleaseComObject(subFolder);
                     subFolder = InvokeMember(folders, "GetNext", BindingFlags.InvokeMethod, null);
                 }
             }
